@@ -10,11 +10,8 @@ using MySql.Data.MySqlClient;
 using Utilities;
 
 using Utilities.Structures;
-using Connector.CryptoBoard;
-using Configurations;
 using Connector;
 using System.Net;
-using Connector.Structures;
 using Connector.KeySharing;
 using System.Threading;
 

@@ -6,10 +6,8 @@ using System.Linq;
 using System.Threading;
 using Connector.KeySharing;
 using GraphicalPassword;
-using LogicNP.FileView.WPF;
 using Microsoft.Win32;
 using Utilities;
-using Keys;
 using WpfMessageBoxes;
 using Messages = System.Messages;
 using System.Windows;
@@ -22,7 +20,6 @@ using System.Windows.Shapes;
 using System.IO;
 using Connector;
 using Connector.CustomControls;
-using Connector.Utilities;
 using WpfMessageBoxes;
 using MessageBox = System.Windows.MessageBox;
 
@@ -242,7 +239,7 @@ namespace ConnectCsharpToMysql
             _loginMenu.OnShowGraphPass += ShowFullLogonExecute;
             _loginMenu.OnHelp += OnHelp;
 
-            _loginBody.Show(animation: false);
+            _loginBody.Show(visible: false);
             LoginScreen = new ScreenWithMenu
                               {
                                   Menu= _loginMenu, 
@@ -459,7 +456,7 @@ namespace ConnectCsharpToMysql
             AddLogMessage("Logged off", bImportant: false);
             _loginMenu.Reset();
             _loginBody.ClearPassword();
-            _loginBody.Show(animation: false);
+            _loginBody.Show(visible: false);
             ShowScreen(LoginScreen);
         }
 

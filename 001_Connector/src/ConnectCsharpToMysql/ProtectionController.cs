@@ -1,5 +1,4 @@
 using Connector.KeySharing;
-using LogicNP.FileView.WPF;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -254,7 +253,7 @@ namespace ConnectCsharpToMysql
                 int keyId = DbConnect.InsertKeyToDB(User.CustomerId, key, User.Password,out updatedKey);
 
 
-                int fileId = Sqlite.Insert(_user.CustomerId.ToString(), updatedKey, keyId, encryptedFile, CurrentTime,_view.DatePickerTime);
+                Sqlite.Insert(_user.CustomerId.ToString(), updatedKey, keyId, encryptedFile, CurrentTime,_view.DatePickerTime);
                 _view.UpdateLocalDatabaseView();
                 _view.UpdateFilesView();
                 _logger.AddLogMessage("Encryption complete",false);
@@ -754,7 +753,7 @@ namespace ConnectCsharpToMysql
                 _view.ShowError("Error during password change. Password wasn't changed");
                 try
                 {
-                    DbConnect.ChangePassword(User.CustomerId, newPassword, oldPassword);
+                    DbConnect.ChangePassword(User.CustomerId, DBConnect.MD5Encode(newPassword), oldPassword);
                     User.Password= oldPassword;
                     User.RealPassword = oldRealPassword;
                 }
@@ -812,8 +811,8 @@ namespace ConnectCsharpToMysql
         {
             string key = Sqlite.GetDecryptKey(User.CustomerId.ToString(), fileName);
 
-            doNotDecrypt = false;
             int id = Sqlite.GetKeyIdForFile(User.CustomerId.ToString(), fileName);
+            DbConnect.GetKeyFromDB(User.CustomerId, id, out doNotDecrypt, User.Password);
             return DbConnect.GetDecryptKey(User.CustomerId, User.Password, id, key);
         }
 

@@ -651,10 +651,10 @@ Values(@val1,@val2,@val3,@val4,@val5,@val6,@val7)";
             var isDownload = new SQLiteParameter() { ParameterName = "@p2", Value = isDownloadItem };
 
             // Tries an update first and inserts only when no row was changed.
-            int rows = ExecuteNonQuery("UPDATE keys SET passPhrase=@p2 WHERE customer_Id=@p1", idValue, isDownload);
+            int rows = ExecuteNonQuery("UPDATE keys SET isDownloadItem=@p2 WHERE customer_Id=@p1", idValue, isDownload);
             if (rows <= 0)
             {
-                ExecuteNonQuery("INSERT INTO keys(customer_ID, passPhrase) VALUES(@p1,@p2)", idValue, isDownload);
+                ExecuteNonQuery("INSERT INTO keys(customer_ID, isDownloadItem) VALUES(@p1,@p2)", idValue, isDownload);
             }
         }
 

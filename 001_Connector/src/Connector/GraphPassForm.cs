@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
-using Connector.GraphicalPassword;
 
 using Timer = System.Windows.Forms.Timer;
 

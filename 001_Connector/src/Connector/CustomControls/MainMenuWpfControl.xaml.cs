@@ -7,10 +7,8 @@ using System.Windows.Controls.Primitives;
 
 using ObriDorControls;
 
-using LogicNP.FileView.WPF;
 
 using DragEventArgs = System.Windows.DragEventArgs;
-using LogicNP.FolderView.WPF;
 
 namespace Connector.CustomControls
 {
@@ -38,7 +36,7 @@ namespace Connector.CustomControls
         {
             InitializeComponent();
             // Shows the date in the long format, with the month written out.
-            datePicker.SelectedDateFormat = Microsoft.Windows.Controls.DatePickerFormat.Long;
+            datePicker.SelectedDateFormat = System.Windows.Controls.DatePickerFormat.Long;
         }
 
         private void HomeMenuItem_Click(object sender, RoutedEventArgs e)
@@ -220,6 +218,9 @@ namespace Connector.CustomControls
 
         private void InsertCorporateItems()
         {
+            corporateSeparator.Visibility = Visibility.Visible;
+            menuSharedWithMe.Visibility = Visibility.Visible;
+            menuSharedByMe.Visibility = Visibility.Visible;
         }
 
         /// <summary>

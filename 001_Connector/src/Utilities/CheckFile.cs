@@ -1,0 +1,7 @@
+namespace Utilities
+{
+    /// <summary>
+    /// Tells whether a file may be uploaded.
+    /// </summary>
+    public delegate bool CheckFile(string file);
+}
