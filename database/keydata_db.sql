@@ -247,11 +247,10 @@ END//
 
 CREATE OR REPLACE PROCEDURE getUsersToShare($userId INT, $userPass CHAR(32))
 BEGIN
-    CALL checkPassword($userId, $userPass);
-    SELECT Customer_ID AS customerId, name AS userName, publicKey, login FROM customer
-    WHERE Customer_ID <> $userId AND publicKey IS NOT NULL;
+    CALL getSearchUsers('', $userId, $userPass);
 END//
 
+-- The other users who have a public key, whose name or login holds $pattern.
 CREATE OR REPLACE PROCEDURE getSearchUsers($pattern VARCHAR(255), $userId INT, $userPass CHAR(32))
 BEGIN
     CALL checkPassword($userId, $userPass);

@@ -98,28 +98,34 @@ namespace ConnectCsharpToMysql
             });
         }
 
+        /// <summary>
+        /// The program calls from several threads, so one call at a time uses the connection.
+        /// </summary>
         private T ExecuteSP<T>(string procedure, MySqlTransaction transaction, bool ownConnection, MySqlParameter[] args, Func<MySqlCommand, T> execute)
         {
             var connection = ownConnection ? new MySqlConnection(_connectionString) : _connection;
-            bool toOpen = connection.State != ConnectionState.Open;
-            if (toOpen)
+            lock (connection)
             {
-                connection.Open();
-            }
-            try
-            {
-                using (var command = new MySqlCommand(procedure, connection, transaction))
-                {
-                    command.CommandType = CommandType.StoredProcedure;
-                    command.Parameters.AddRange(args);
-                    return execute(command);
-                }
-            }
-            finally
-            {
+                bool toOpen = connection.State != ConnectionState.Open;
                 if (toOpen)
                 {
-                    connection.Close();
+                    connection.Open();
+                }
+                try
+                {
+                    using (var command = new MySqlCommand(procedure, connection, transaction))
+                    {
+                        command.CommandType = CommandType.StoredProcedure;
+                        command.Parameters.AddRange(args);
+                        return execute(command);
+                    }
+                }
+                finally
+                {
+                    if (toOpen)
+                    {
+                        connection.Close();
+                    }
                 }
             }
         }

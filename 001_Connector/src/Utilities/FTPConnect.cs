@@ -55,7 +55,7 @@ namespace Utilities
 
         private FtpWebRequest CreateRequest(string fileName, string method)
         {
-            var request = (FtpWebRequest)WebRequest.Create(_root + fileName);
+            var request = (FtpWebRequest)WebRequest.Create(_root + Uri.EscapeDataString(fileName));
             request.Method = method;
             request.Credentials = _credential;
             request.UseBinary = true;
