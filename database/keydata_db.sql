@@ -223,7 +223,7 @@ END//
 CREATE OR REPLACE PROCEDURE changePassword($userId INT, $userPass CHAR(32), $newUserPass CHAR(32))
 BEGIN
     CALL checkPassword($userId, $userPass);
-    UPDATE customer SET password = $newUserPass WHERE Customer_ID = $userId;
+    UPDATE customer SET password = $newUserPass, changePassword = 0 WHERE Customer_ID = $userId;
     UPDATE ftpserver.ftp_auth f JOIN customer c ON c.login = f.userName
     SET f.password = $newUserPass WHERE c.Customer_ID = $userId;
 END//

@@ -102,6 +102,7 @@ namespace LogicNP.FileViewControl
             SelectionChanged += (s, e) => AfterSelectionChange?.Invoke(this, new FileViewEventArgs());
             ContextMenu = new ContextMenu();
             ContextMenuOpening += OnContextMenuOpening;
+            CurrentFolder = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         }
 
         public string CurrentFolder

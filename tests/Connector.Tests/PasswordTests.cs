@@ -1,4 +1,5 @@
 using System.IO;
+using MySql.Data.MySqlClient;
 using Utilities;
 using Xunit;
 
@@ -23,6 +24,25 @@ namespace Connector.Tests
                 Assert.True(session.Login(email, NewPassword));
                 Assert.Equal("/x.onef", Assert.Single(session.Controller.Sqlite.Select(session.User.CustomerId)).Path);
                 Assert.Empty(session.View.Errors);
+            }
+        }
+
+        [Fact]
+        public void PasswordChangeAskedByOperator_IsAskedAfterLoginUntilChanged()
+        {
+            var email = Session.Register();
+            Session.Operator("UPDATE customer SET changePassword = 1 WHERE login = @login", new MySqlParameter("login", email));
+            using (var session = new Session())
+            {
+                Assert.True(session.Login(email, Session.Password));
+                Assert.Empty(session.Controller.Sqlite.Select(session.User.CustomerId));
+                Assert.Equal(1, session.View.PasswordChangesAsked);
+                Assert.True(session.Controller.ChangePassword(Session.Password, NewPassword, NewPassword, false));
+            }
+            using (var session = new Session())
+            {
+                Assert.True(session.Login(email, NewPassword));
+                Assert.Equal(0, session.View.PasswordChangesAsked);
             }
         }
 

@@ -92,7 +92,8 @@ namespace Connector.Tests
         public void UpdateLocalDatabaseView() { }
         public void UpdateFilesView() { }
         public void SetCurrentDbName(string name) { }
-        public void ChangePassword() { }
+        public int PasswordChangesAsked;
+        public void ChangePassword() => PasswordChangesAsked++;
         public void PrepareControlsAfterLogin() { }
         public void UpdateTime(DateTime value) { }
         public void NotifySharedFiles(bool show) { }

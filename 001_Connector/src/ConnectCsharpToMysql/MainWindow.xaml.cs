@@ -422,6 +422,7 @@ namespace ConnectCsharpToMysql
 
                     _mainWindowWpf.PopulateTreeView();
                     ShowScreen(MainScreen);
+                    if (PrevScreen == ChangePasswordScreen) ShowChangePasswordScreen();
                 }
 
             }
@@ -726,7 +727,7 @@ namespace ConnectCsharpToMysql
 
         public void ChangePassword()
         {
-            _mainWindowWpf.ChangePasswordClick();
+            Dispatcher.Invoke(new Action(() => _mainWindowWpf.ChangePasswordClick()));
         }
 
         public void PrepareControlsAfterLogin()

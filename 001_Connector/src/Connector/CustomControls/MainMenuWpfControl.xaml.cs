@@ -264,7 +264,7 @@ namespace Connector.CustomControls
             // records first, then remote files, and only then local file names.
             if (formats.Contains("localDbData"))
             {
-                var localDBData = (LocalDBFileEntry)e.Data.GetData("localDbData");
+                var localDBData = e.Data.GetData("localDbData") as LocalDBFileEntry;
                 MainWindow.DeleteLocalDBRecords();
             }
             else if (formats.Contains("ftpFiles"))
