@@ -538,6 +538,7 @@ namespace Connector.CustomControls
             textCurrentDb.Text = string.Empty;
             textFtpPercent.Text = string.Empty;
             textLog.Text = string.Empty;
+            textFlashing.Tag = null;
             buttonUpload.IsEnabled = false;
             if (_sharedKeysChecker != null)
                 _sharedKeysChecker.Stop();
