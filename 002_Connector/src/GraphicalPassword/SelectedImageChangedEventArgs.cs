@@ -23,7 +23,7 @@ namespace GraphicalPassword
             {
                 string filename = tag as string;
 
-                _image = new System.Windows.Media.Imaging.BitmapImage(new Uri(filename));
+                _image = new System.Windows.Media.Imaging.BitmapImage(new Uri(System.IO.Path.GetFullPath(filename)));
                 image.Tag = _image;
             }
         }

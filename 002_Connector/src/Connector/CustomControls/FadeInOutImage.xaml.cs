@@ -15,22 +15,25 @@ namespace Connector.CustomControls
         private DoubleAnimation _animation;
 
         public static readonly DependencyProperty IsFlashingProperty = DependencyProperty.Register(
-            "IsFlashing", typeof(bool), typeof(FadeInOutImage), new FrameworkPropertyMetadata(false));
+            "IsFlashing", typeof(bool), typeof(FadeInOutImage), new FrameworkPropertyMetadata(false, OnIsFlashingChanged));
 
         public bool IsFlashing
         {
             get { return (bool)GetValue(IsFlashingProperty); }
-            set
+            set { SetValue(IsFlashingProperty, value); }
+        }
+
+        // Runs for every change, from bindings and styles too, which don't call the setter.
+        private static void OnIsFlashingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var storyBoard = ((FadeInOutImage)d)._storyBoard;
+            if ((bool)e.NewValue)
             {
-                if (value)
-                {
-                    _storyBoard.Begin();
-                }
-                else
-                {
-                    _storyBoard.Stop();
-                }
-                SetValue(IsFlashingProperty, value);
+                storyBoard.Begin();
+            }
+            else
+            {
+                storyBoard.Stop();
             }
         }
 
