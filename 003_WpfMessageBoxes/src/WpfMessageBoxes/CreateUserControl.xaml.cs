@@ -250,7 +250,7 @@ namespace WpfMessageBoxes
 
         private static bool CheckEmail(string textEmail)
         {
-            string pattern = @"\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
+            string pattern = @"^\w+([-+.]\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$";
             Regex regex = new Regex(pattern);
             if (!regex.IsMatch(textEmail))
             {

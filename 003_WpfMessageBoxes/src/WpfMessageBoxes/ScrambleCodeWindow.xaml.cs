@@ -62,7 +62,7 @@ namespace WpfMessageBoxes
         {
             var ok = (e.Key >= Key.D0 && e.Key <= Key.Z
                 || e.Key == Key.Back || e.Key == Key.Space
-                || e.SystemKey == Key.Left || e.SystemKey == Key.Right);
+                || e.Key == Key.Left || e.Key == Key.Right);
 
             if(!ok)
                 e.Handled = true;
