@@ -8,10 +8,11 @@ using MySql.Data.MySqlClient;
 namespace MySqlConsole
 {
     /// <summary>
-    /// MySqlConsole.exe "user" "password" SALT HH:mm:00 prints the user's local-database password,
-    /// and nothing else: the SHA-256 of the user's autoHash on the key server, the salt and the
-    /// password. The time does not change it, so the database opens again at the next login. Prints
-    /// nothing and fails when the key server does not know the user and password.
+    /// MySqlConsole.exe "user" HH:mm:00, with the password and the salt on standard input, a line
+    /// each, prints the user's local-database password, and nothing else: the SHA-256 of the user's
+    /// autoHash on the key server, the salt and the password. The time does not change it, so the
+    /// database opens again at the next login. Prints nothing and fails when the key server does
+    /// not know the user and password.
     /// </summary>
     class Program : MySqlConnect
     {
@@ -22,7 +23,7 @@ namespace MySqlConsole
 
         static int Main(string[] args)
         {
-            string userName = args[0], password = args[1], salt = args[2];
+            string userName = args[0], password = Console.ReadLine(), salt = Console.ReadLine();
             var autoHash = new Program().ExecuteSPScalar("keydata_db.getAutoHash",
                 new MySqlParameter("$userName", userName), new MySqlParameter("$userPass", Hash(MD5.Create(), password)));
             if (autoHash == null || autoHash == DBNull.Value)

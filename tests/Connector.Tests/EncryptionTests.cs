@@ -43,7 +43,7 @@ namespace Connector.Tests
                 Assert.Equal("first file", File.ReadAllText(Path.Combine(output, "a.txt")));
                 Assert.Equal("second file", File.ReadAllText(Path.Combine(output, "b.txt")));
                 Assert.Empty(session.Controller.Sqlite.Select(session.User.CustomerId));
-                Assert.Empty(session.DbConnect.GetDecryptKey(session.User.CustomerId, session.User.Password, keyId, entry.Pass));
+                Assert.Null(session.DbConnect.GetDecryptKey(session.User.CustomerId, session.User.Password, keyId, entry.Pass));
             }
         }
 
@@ -72,7 +72,7 @@ namespace Connector.Tests
             {
                 var id = session.DbConnect.InsertKeyToDB(session.User.CustomerId, "the key", session.User.Password, out var localPart);
                 Assert.Equal("the key", session.DbConnect.GetDecryptKey(session.User.CustomerId, session.User.Password, id, localPart));
-                Assert.Empty(session.DbConnect.GetDecryptKey(session.User.CustomerId, session.User.Password, id, "another part"));
+                Assert.Null(session.DbConnect.GetDecryptKey(session.User.CustomerId, session.User.Password, id, "another part"));
             }
         }
     }

@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using ConnectCsharpToMysql;
 using Xunit;
 
@@ -29,6 +33,35 @@ namespace Connector.Tests
                 Assert.NotEmpty(password);
                 Assert.Equal(password, sqlite.GetPassword(user, Session.Password.Replace(" ", ""), session.Controller.CurrentTime.AddMinutes(7)));
                 Assert.NotEqual(password, sqlite.GetPassword(user, "other", session.Controller.CurrentTime));
+            }
+        }
+
+        [Fact]
+        public void MySqlConsole_PasswordIsNotOnItsCommandLine()
+        {
+            using (var session = Session.LoginNewUser())
+            {
+                var password = Session.Password.Replace(" ", "");
+                var commandLines = new List<string>();
+                var run = Task.Run(() => session.Controller.Sqlite.GetPassword(session.User.UserName, password, session.Controller.CurrentTime));
+                while (!run.IsCompleted)
+                {
+                    foreach (var process in Directory.GetDirectories("/proc"))
+                    {
+                        try
+                        {
+                            var commandLine = File.ReadAllText(Path.Combine(process, "cmdline"));
+                            if (commandLine.Contains("MySqlConsole.exe"))
+                                commandLines.Add(commandLine);
+                        }
+                        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                        {
+                        }
+                    }
+                }
+                Assert.NotEmpty(run.Result);
+                Assert.NotEmpty(commandLines);
+                Assert.DoesNotContain(commandLines, commandLine => commandLine.Contains(password));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using MySql.Data.MySqlClient;
 using Xunit;
 
@@ -42,6 +43,24 @@ namespace Connector.Tests
             {
                 Assert.True(session.Login(email, Session.Password));
                 Assert.Contains(session.View.VisualLog, line => line.Contains(" - ") && line.Contains(text));
+            }
+        }
+
+        [Fact]
+        public void LogIsWrittenAfterAFailedWrite()
+        {
+            using (var session = Session.LoginNewUser())
+            {
+                var sqlite = session.Controller.Sqlite;
+                var password = sqlite.Password;
+                var text = "Kept " + Guid.NewGuid();
+                sqlite.Password = "wrong";
+                session.View.AddLogMessage(text);
+                Thread.Sleep(5000);
+                sqlite.Password = password;
+                for (var i = 0; i < 20 && !sqlite.ExtractLogMessages().Any(m => m.Text.Contains(text)); i++)
+                    Thread.Sleep(500);
+                Assert.Contains(sqlite.ExtractLogMessages(), m => m.Text.Contains(text));
             }
         }
     }

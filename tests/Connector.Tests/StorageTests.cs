@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ConnectCsharpToMysql;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -60,6 +61,24 @@ namespace Connector.Tests
                 session.Controller.RemoveBackup();
                 Assert.DoesNotContain(session.Controller.FtpFiles, f => f.Name == session.Controller.LocalDatabaseName);
                 Assert.Empty(session.View.Errors);
+            }
+        }
+
+        [Fact]
+        public void MissingLocalDatabaseIsTakenFromTheBackupAtLogin()
+        {
+            string email;
+            using (var session = Session.LoginNewUser())
+            {
+                email = session.User.UserName;
+                session.Controller.Sqlite.Insert(session.User.CustomerId.ToString(), "part", 1, "/kept.onef", "crc", session.Controller.CurrentTime, session.Controller.CurrentTime);
+                session.Controller.Backup();
+            }
+            File.Delete(Path.Combine(SQLiteConnect.GetDestFolder(), email + ".oned"));
+            using (var session = new Session())
+            {
+                Assert.True(session.Login(email, Session.Password));
+                Assert.Equal("/kept.onef", Assert.Single(session.Controller.Sqlite.Select(session.User.CustomerId)).Path);
             }
         }
     }

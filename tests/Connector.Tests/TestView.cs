@@ -60,7 +60,7 @@ namespace Connector.Tests
         public void GenerateSecurityKeys()
         {
             Controller.GeneratePassPhrase();
-            var rsa = new RSACryptoServiceProvider();
+            var rsa = new RSACryptoServiceProvider(2048);
             Controller.SaveKeys(rsa.ToXmlString(false), rsa.ExportCspBlob(true));
         }
 

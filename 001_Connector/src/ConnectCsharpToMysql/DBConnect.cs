@@ -587,7 +587,7 @@ namespace ConnectCsharpToMysql
             {
                 for (int j = 0, count = users.Count; j < count; j++)
                 {
-                    ExecuteNonQuery("keydata_db.createKeyToCustomer",
+                    ExecuteSPNonQuery("keydata_db.createKeyToCustomer",
                         new MySqlParameter("$keyId", sharedKeys[i]),
                         new MySqlParameter("$customerId", users[j].Id),
                         new MySqlParameter("$userId", userId),
@@ -855,7 +855,7 @@ namespace ConnectCsharpToMysql
 
         public int CreateDivision(string name, int companyId)
         {
-            return Convert.ToInt32( ExecuteSPScalar("keydata_db.getDivisions",
+            return Convert.ToInt32( ExecuteSPScalar("keydata_db.createDivision",
                 new MySqlParameter("$divName", name), new MySqlParameter("$companyId", companyId)));
         }
 
@@ -1006,7 +1006,7 @@ namespace ConnectCsharpToMysql
         {
             var key = ExecuteSPScalar("keydata_db.getDecryptKey", new MySqlParameter("$userId", userId), new MySqlParameter("$userPass", password),
                 new MySqlParameter("$fileKeyId", keyId), new MySqlParameter("$localKeyPart", localKeyPart));
-            return key.ToString();
+            return GetStringOrNull(key);
         }
 
         private static string ConvertArrayToString(byte[] array)

@@ -312,6 +312,7 @@ namespace ConnectCsharpToMysql
                     RegistryKey reestr;
                     reestr = Registry.LocalMachine.OpenSubKey(@"Software\ObriDor");
                     value = !Convert.ToBoolean(reestr.GetValue("LoggedIn"));
+                    reestr.Close();
                 }
                 catch
                 {
@@ -764,7 +765,7 @@ namespace ConnectCsharpToMysql
             Dispatcher.Invoke(new Action(() =>
                                              {
                                                  _controller.GeneratePassPhrase();
-                                                 var rsa = new System.Security.Cryptography.RSACryptoServiceProvider();
+                                                 var rsa = new System.Security.Cryptography.RSACryptoServiceProvider(2048);
                                                  var publicKey = rsa.ToXmlString(false);
                                                  rsa.ExportParameters(true);
                                                  _controller.SaveKeys(publicKey, rsa.ExportCspBlob(true));
@@ -807,10 +808,13 @@ namespace ConnectCsharpToMysql
 
         /// <summary>
         /// The main control logs off before the window does, which shows the login screen again
-        /// while closing.
+        /// while closing. Without a controller, when initialization failed, there is nothing to log
+        /// off.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (_controller == null)
+                return;
             _mainWindowWpf.Logoff();
             Logoff();
         }

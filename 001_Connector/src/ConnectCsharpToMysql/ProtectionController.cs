@@ -37,6 +37,7 @@ namespace ConnectCsharpToMysql
         private IProtectionView _view;
         private Utilities.UtcTimeNotifier _timeGetter;
         private string _passwordHint = DefaultHint;
+        private Thread _ftpThread;
 
         public bool IsLoggedIn { get; set; } = false;
         public UserData User { get { return _user; } }
@@ -358,6 +359,8 @@ namespace ConnectCsharpToMysql
         private bool CheckUserDbOnFtp(IList<FileStruct> ftpFiles)
         {
             var result = false;
+            // The FTP thread fills the list and connects; wait for it, so the list is complete.
+            _ftpThread.Join();
             lock (ftpFiles)
                 foreach (FileStruct file in ftpFiles)
                     if (file.Name == LocalDatabaseName)
@@ -388,7 +391,7 @@ namespace ConnectCsharpToMysql
             string userName = _user.UserName;
             string realPassword = _user.RealPassword;
 
-            if (autoHash == null)
+            if (string.IsNullOrEmpty(autoHash))
             {
                 string hash = DBConnect.MD5Encode(realPassword);
                 string code = GenerateRandom();
@@ -540,6 +543,7 @@ namespace ConnectCsharpToMysql
                 if (registryKey != null)
                 {
                     registryKey.SetValue("LoggedIn", 1);
+                    registryKey.Close();
                 }
 
             }
@@ -571,8 +575,8 @@ namespace ConnectCsharpToMysql
 
         private void PrepareFtpInBackground(List<FileStruct> ftpFiles)
         {
-            var th = new Thread(PrepareFtp);
-            th.Start((object)ftpFiles);
+            _ftpThread = new Thread(PrepareFtp);
+            _ftpThread.Start((object)ftpFiles);
         }
 
         private void PrepareFtp(object data)

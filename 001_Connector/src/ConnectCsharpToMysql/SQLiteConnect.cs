@@ -135,8 +135,8 @@ Values(@val1,@val2,@val3,@val4,@val5,@val6,@val7)";
                         key = Convert.ToInt32(reader[0]) - 1;
                         break;
                     }
-                    reader.Close();
                 }
+                reader.Close();
             }
             return key;
         }
@@ -727,6 +727,10 @@ Values(@val1,@val2,@val3,@val4,@val5,@val6,@val7)";
                     MessageBoxButtons.OK, MessageBoxIcon.Error,
                     MessageBoxDefaultButton.Button1);
             }
+            finally
+            {
+                objFile?.Close();
+            }
 
 
             return sha1String;
@@ -769,10 +773,12 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
         /// </summary>
         internal void ChangePassword(string newPassword)
         {
-            var connection = new SQLiteConnection(GetConnectionString());
-            connection.Open();
-            connection.ChangePassword(newPassword);
-            connection.Close();
+            using (var connection = new SQLiteConnection(GetConnectionString()))
+            {
+                connection.Open();
+                connection.ChangePassword(newPassword);
+                connection.Close();
+            }
             Password = newPassword;
         }
 
@@ -784,9 +790,10 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
             // becomes "14:07:00".
             string time = utcTime.ToString("HH:mm") + ":00";
 
-            // The salt and the time are not quoted, so they must not contain spaces.
-            string arguments = string.Format("{0} {1} {2} {3}", QuoteArgument(userName), QuoteArgument(userPassword), "YOUR_PASSWORD_SALT", time);
-            result = ExecuteApplication("MySqlConsole.exe", arguments);
+            // The time is not quoted, so it must not contain spaces. The password and the salt go
+            // through standard input, a line each, where other processes can't read them.
+            string arguments = string.Format("{0} {1}", QuoteArgument(userName), time);
+            result = ExecuteApplication("MySqlConsole.exe", arguments, userPassword + "\n" + "YOUR_PASSWORD_SALT" + "\n");
             
             return result;
         }
@@ -809,9 +816,9 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
 
         /// <summary>
         /// Blocks until the tool exits, with no timeout, and returns all of its standard output
-        /// whatever the exit code.
+        /// whatever the exit code. A given input is written to its standard input.
         /// </summary>
-        internal static string ExecuteApplication(string appName, string arguments)
+        internal static string ExecuteApplication(string appName, string arguments, string input = null)
         {
             //Define an instance of Process
             Process proc = new Process();
@@ -819,6 +826,7 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
             //Configure the process
             proc.StartInfo = new ProcessStartInfo(appName);
             proc.StartInfo.RedirectStandardOutput = true;
+            proc.StartInfo.RedirectStandardInput = input != null;
             proc.StartInfo.Arguments = arguments;
             // Redirecting output requires UseShellExecute to be false.
             proc.StartInfo.UseShellExecute = false;
@@ -826,11 +834,17 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
 
             //Starting process
             proc.Start();
+            if (input != null)
+            {
+                proc.StandardInput.Write(input);
+                proc.StandardInput.Close();
+            }
 
             //Wait for application process to finish
             proc.WaitForExit();
             //Get return value
             string returnString = proc.StandardOutput.ReadToEnd();
+            proc.Close();
             return returnString;
         }
 

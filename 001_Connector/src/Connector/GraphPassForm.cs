@@ -33,6 +33,12 @@ namespace Connector
 
     private void graphicalPasswordWindow1_PasswordSet(object sender, EventArgs e)
     {
+      // The password is set once enough cells are chosen.
+      _password = graphicalPasswordWindow1.EvaluatePassword();
+      if (_password == null)
+      {
+        return;
+      }
       DialogResult = DialogResult.OK;
       Close();
     }
@@ -65,6 +71,7 @@ namespace Connector
       this.elementHost1.TabIndex = 0;
       this.elementHost1.Text = "elementHost1";
       this.elementHost1.Child = this.graphicalPasswordWindow1;
+      this.graphicalPasswordWindow1.PasswordChanged += new System.EventHandler(this.graphicalPasswordWindow1_PasswordSet);
       // 
       // GraphPassForm
       // 

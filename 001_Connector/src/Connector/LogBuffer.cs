@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Runtime.ConstrainedExecution;
 using System.Text;
 using System.Threading;
@@ -53,8 +54,16 @@ namespace Connector
                     {
                         lock (_logBuffer)
                         {
-                            Flush();
-                            sleepTime = 0;
+                            // A failed write keeps the text for the next round.
+                            try
+                            {
+                                Flush();
+                                sleepTime = 0;
+                            }
+                            catch (Exception ex)
+                            {
+                                Trace.WriteLine(ex.Message);
+                            }
                         }
                     }
                     else
@@ -86,11 +95,14 @@ namespace Connector
 
         public void Flush()
         {
-            if (_logBuffer.Length > 0)
+            lock (_logBuffer)
             {
-                _ssce.InsertLogMessage(_logBuffer.ToString(), _timeGetter.CurrentTime);
-                _logBuffer.Length = 0;
-                _counter = 0;
+                if (_logBuffer.Length > 0)
+                {
+                    _ssce.InsertLogMessage(_logBuffer.ToString(), _timeGetter.CurrentTime);
+                    _logBuffer.Length = 0;
+                    _counter = 0;
+                }
             }
         }
 

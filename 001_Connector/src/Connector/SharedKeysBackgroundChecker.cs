@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Threading;
 
 namespace Connector
@@ -71,9 +72,17 @@ namespace Connector
                 if (now - _lastCheck > _checkInterval)
                 {
                     _lastCheck = now;
-                    if (_parent.CheckNewSharedFiles())
+                    // A failed check is tried again at the next interval.
+                    try
                     {
-                        _parent.Dispatcher.BeginInvoke(new Action(_parent.NotifyShareFiles));
+                        if (_parent.CheckNewSharedFiles())
+                        {
+                            _parent.Dispatcher.BeginInvoke(new Action(_parent.NotifyShareFiles));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine(ex.Message);
                     }
                 }
                 else

@@ -51,7 +51,11 @@ namespace Utilities
           
         private string GetHash(BitmapSource icon)
         {
-            return icon.GetHashCode().ToString();
+            // Of the pixels, so that the same picture loaded twice is kept once.
+            int stride = (icon.PixelWidth * icon.Format.BitsPerPixel + 7) / 8;
+            byte[] pixels = new byte[stride * icon.PixelHeight];
+            icon.CopyPixels(pixels, stride, 0);
+            return System.BitConverter.ToString(_md5.ComputeHash(pixels));
             
         }
         

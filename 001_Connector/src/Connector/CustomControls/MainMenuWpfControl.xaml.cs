@@ -249,9 +249,9 @@ namespace Connector.CustomControls
         private void RemoveMenuItemDragOver(object sender, DragEventArgs e)
         {
             var formats = e.Data.GetFormats();
-            // Only local database records and remote files accept a move. For every other format
-            // the effect is None.
-            if (formats.Contains("localDbData") || formats.Contains("ftpFiles"))
+            // Only local database records, remote files and local file names accept a move. For
+            // every other format the effect is None.
+            if (formats.Contains("localDbData") || formats.Contains("ftpFiles") || formats.Contains("FileNameW"))
                 e.Effects = DragDropEffects.Move;
             else e.Effects = DragDropEffects.None;
         }

@@ -1138,13 +1138,10 @@ namespace Connector.CustomControls
 
         private void viewFtpFiles_Drop(object sender, DragEventArgs e)
         {
-            bool hasEncryptedFile;
-            bool hasNormalFile;
-
-            EvaluateFileTypes(out hasEncryptedFile, out hasNormalFile, false);
-            if (hasEncryptedFile && !hasNormalFile)
+            // The dropped files, not the selection, must all be encrypted.
+            var filesList = e.Data.GetData("FileNameW") as string[];
+            if (filesList != null && CanShare(new List<string>(filesList)))
             {
-                var filesList = (string[])e.Data.GetData("FileNameW");
                 Upload(filesList);
             }
         }
