@@ -37,7 +37,7 @@ namespace Connector.Tests
         }
 
         [Fact]
-        public void MySqlConsole_PasswordIsNotOnItsCommandLine()
+        public async Task MySqlConsole_PasswordIsNotOnItsCommandLine()
         {
             using (var session = Session.LoginNewUser())
             {
@@ -59,7 +59,7 @@ namespace Connector.Tests
                         }
                     }
                 }
-                Assert.NotEmpty(run.Result);
+                Assert.NotEmpty(await run);
                 Assert.NotEmpty(commandLines);
                 Assert.DoesNotContain(commandLines, commandLine => commandLine.Contains(password));
             }
