@@ -66,7 +66,7 @@ namespace GraphicalPassword
 
             BitmapImage src = new BitmapImage();
             src.BeginInit();
-            src.UriSource = new Uri(fileName, UriKind.RelativeOrAbsolute);
+            src.UriSource = new Uri(System.IO.Path.GetFullPath(fileName));
             src.DecodePixelWidth = 100;
             src.DecodePixelHeight = 100;
             src.EndInit();
