@@ -24,7 +24,7 @@ from pyftpdlib.handlers import FTPHandler
 from pyftpdlib.servers import FTPServer
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-CONFIG = sys.argv[2] if len(sys.argv) > 2 else os.path.join(HERE, "..", "001_Connector", "App.config")
+CONFIG = sys.argv[2] if len(sys.argv) > 2 else os.path.join(HERE, "..", "Connector", "App.config")
 SETTINGS = {s.get("name"): s.findtext("value") for s in ElementTree.parse(CONFIG).iter("setting")}
 ROOT = os.path.abspath(sys.argv[1])
 PERMISSIONS = "elrdw"  # change folder, list, retrieve, delete, store
