@@ -209,10 +209,10 @@ namespace ConnectCsharpToMysql
         /// </summary>
         public static string MD5Encode(string originalStr)
         {
-            MD5 mDS = new MD5CryptoServiceProvider();
+            MD5 md5 = new MD5CryptoServiceProvider();
             Byte[] pwdByte;
             pwdByte = Encoding.Default.GetBytes(originalStr);
-            Byte[] HashData = mDS.ComputeHash(pwdByte);
+            Byte[] HashData = md5.ComputeHash(pwdByte);
             return (BitConverter.ToString(HashData)).ToLower().Replace("-", "");
         }
 
@@ -251,11 +251,11 @@ namespace ConnectCsharpToMysql
 			    MySqlDataReader dataReader = cmd.ExecuteReader();
 			    while (dataReader.Read())
 			    {
-				    DateTime d1 = _timeGetter.CurrentTime.Date;
-				    string d2String = "" + dataReader["key_date"];
-				    DateTime d2 = DateTime.Parse(d2String);
-				    TimeSpan t = d1 - d2;
-				    doNotDecrypt = t.Days < 0;
+				    DateTime today = _timeGetter.CurrentTime.Date;
+				    string keyDateString = "" + dataReader["key_date"];
+				    DateTime keyDate = DateTime.Parse(keyDateString);
+				    TimeSpan sinceKeyDate = today - keyDate;
+				    doNotDecrypt = sinceKeyDate.Days < 0;
 				    key = "" + dataReader["key_val"];
 				    break;
 			    }
@@ -277,9 +277,9 @@ namespace ConnectCsharpToMysql
 		    DateTime accessDate = _timeGetter.CurrentTime.Date;
 		    DateTime keyDate = _timeGetter.DatePickerTime.Date;
 		    DataTable table = ExecuteSPDataTable("keydata_db.insertKey", 
-			    new MySqlParameter("$customerID", custId),             // param1
-			    new MySqlParameter("$keyval", key),       // param2
-			    new MySqlParameter("$keydate", keyDate),                // param3
+			    new MySqlParameter("$customerID", custId),
+			    new MySqlParameter("$keyval", key),
+			    new MySqlParameter("$keydate", keyDate),
 			    new MySqlParameter("$accdate", accessDate),
 			    new MySqlParameter("$userPass", password));
 		    DataRow row = table.Rows[0];
@@ -398,7 +398,7 @@ namespace ConnectCsharpToMysql
                 }
                 this.CloseConnection();
 		    }
-		    return isFound; ;
+		    return isFound;
 	    }
 	    public bool IsEmailExist(string email)
 	    {
@@ -512,7 +512,7 @@ namespace ConnectCsharpToMysql
         /// </summary>
         /// <param name="password">New password</param>
         /// <returns>error code. returns 0 if success. -1 if fail</returns>
-        public int UpdateLoadDBPassword(int customerId, string password, string userPass)
+        public int UpdateLocalDBPassword(int customerId, string password, string userPass)
         {
             object result = ExecuteSPScalar("keydata_db.updateLocalPassword", 
                 new MySqlParameter("$localPassword", password),
@@ -546,10 +546,10 @@ namespace ConnectCsharpToMysql
 		public List<ChooseUserData> SelectUsers(int customerId, string password)
         {
             List<ChooseUserData> users = new List<ChooseUserData>();
-	        DataTable users1 = ExecuteSPDataTable("keydata_db.getUsersToShare", 
+	        DataTable table = ExecuteSPDataTable("keydata_db.getUsersToShare", 
                 new MySqlParameter("$userId", customerId),
                 new MySqlParameter("$userPass", password));
-            foreach (DataRow row in users1.Rows)
+            foreach (DataRow row in table.Rows)
             {
                 users.Add(new ChooseUserData
                 {
@@ -565,11 +565,11 @@ namespace ConnectCsharpToMysql
 		public List<ChooseUserData> SelectSearchUsers(int customerId, string usernameLike, string password)
         {
             List<ChooseUserData> users = new List<ChooseUserData>();
-	        DataTable users1 = ExecuteSPDataTable("keydata_db.getSearchUsers", 
+	        DataTable table = ExecuteSPDataTable("keydata_db.getSearchUsers", 
                 new MySqlParameter("$pattern", usernameLike),
                 new MySqlParameter("$userId", customerId),
                 new MySqlParameter("$userPass", password));
-            foreach (DataRow row in users1.Rows)
+            foreach (DataRow row in table.Rows)
             {
                 users.Add(new ChooseUserData
                 {
@@ -748,10 +748,9 @@ namespace ConnectCsharpToMysql
 
         public object GetPrivateKey(int userId, string password)
         {
-            object result = ExecuteSPScalar("keydata_db.getPrivateKey",
+            return ExecuteSPScalar("keydata_db.getPrivateKey",
                 new MySqlParameter("$userId", userId),
                 new MySqlParameter("$userPass", password));
-            return result;
         }
 
         public object GetPublicKey(int userId, string password)
@@ -766,7 +765,7 @@ namespace ConnectCsharpToMysql
             object result = null;
             try
             {
-                result = ExecuteSPScalar("keydata_db.getSharedKeysCount", (MySqlTransaction)null, true,
+                result = ExecuteSPScalar("keydata_db.getSharedKeysCount", null, true,
                     new MySqlParameter("$userId", userId), new MySqlParameter("$userPass", password));
             }
             catch

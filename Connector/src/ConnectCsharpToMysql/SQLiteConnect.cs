@@ -63,7 +63,7 @@ namespace ConnectCsharpToMysql
                 var cmd = new SQLiteCommand();
                 // A negative key is replaced by the next free negative key. This lookup runs
                 // before the transaction starts.
-                key = GetId(connection, key);
+                key = GetFreeKey(connection, key);
 
                 var transaction = connection.BeginTransaction();
                 cmd.Connection = connection;
@@ -118,7 +118,7 @@ Values(@val1,@val2,@val3,@val4,@val5,@val6,@val7)";
         /// minus one, e.g. existing -1 and -3 give -4. A non-negative key is returned as is. If no
         /// negative key exists yet, the given key is kept.
         /// </summary>
-        private int GetId(SQLiteConnection con, int key)
+        private int GetFreeKey(SQLiteConnection con, int key)
         {
             if (key < 0)
             {
@@ -197,11 +197,7 @@ Values(@val1,@val2,@val3,@val4,@val5,@val6,@val7)";
         /// </summary>
         public void PrepareLocalDBConnectionString(string login, DBConnect dbConnection, string userPassword, DateTime utcTime)
         {
-            var userId = string.Empty;
-            string localDBPassphrase = Connector.Properties.Settings.Default.SQLiteConnection;
-
-            userId = GetPassword(login, userPassword, utcTime);
-            Password = userId;
+            Password = GetPassword(login, userPassword, utcTime);
         }
 
         /// <summary>
@@ -784,8 +780,6 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
 
         internal string GetPassword(string userName, string userPassword, DateTime utcTime)
         {
-            string result;
-
             // Cut to the minute with seconds forced to zero, in 24-hour form, e.g. 14:07:53
             // becomes "14:07:00".
             string time = utcTime.ToString("HH:mm") + ":00";
@@ -793,9 +787,7 @@ WHERE c.Path=$fileName", new SQLiteParameter("$fileName", fileName));
             // The time is not quoted, so it must not contain spaces. The password and the salt go
             // through standard input, a line each, where other processes can't read them.
             string arguments = string.Format("{0} {1}", QuoteArgument(userName), time);
-            result = ExecuteApplication("MySqlConsole.exe", arguments, userPassword + "\n" + "YOUR_PASSWORD_SALT" + "\n");
-            
-            return result;
+            return ExecuteApplication("MySqlConsole.exe", arguments, userPassword + "\n" + "YOUR_PASSWORD_SALT" + "\n");
         }
 
         /// <summary>
