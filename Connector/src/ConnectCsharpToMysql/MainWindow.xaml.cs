@@ -20,7 +20,6 @@ using System.Windows.Shapes;
 using System.IO;
 using Connector;
 using Connector.CustomControls;
-using WpfMessageBoxes;
 using MessageBox = System.Windows.MessageBox;
 
 namespace ConnectCsharpToMysql
@@ -91,7 +90,7 @@ namespace ConnectCsharpToMysql
         /// <summary>
         /// 1048576 is 1024 × 1024 bytes.
         /// </summary>
-        private const int KB_SIZE = 1048576;    //in bytes
+        private const int MB_SIZE = 1048576;    //in bytes
 
         private LoginMenu _loginMenu;
         private GraphicalPasswordLoginWindow _loginBody;
@@ -273,13 +272,12 @@ namespace ConnectCsharpToMysql
 
             Thread initializeThread = new Thread(() =>
                                                      {
-                                                         Action close = null;
                                                          if (!InitializeVariables())
                                                          {
                                                              ShowError(
                                                                  "Problems initializing variables. Please check internet connection and try again.");
 
-                                                             Dispatcher.BeginInvoke(close ?? (close = () => { Close(); }));
+                                                             Dispatcher.BeginInvoke(new Action(() => { Close(); }));
                                                          }
                                                      });
 
@@ -290,7 +288,7 @@ namespace ConnectCsharpToMysql
             if (NeverLogIn)
             {
                 bool? result = ShowYNWarning("You should be registred user to use this software. Do you want register now?");
-                if ((bool)(result ?? false))
+                if (result ?? false)
 					ShowScreen(RegisterScreen);
             }
             var t2 = DateTime.Now;
@@ -678,10 +676,9 @@ namespace ConnectCsharpToMysql
                             userChoice = ShowYNWarning(string.Format("Do you want to Overwrite the file: {0}", file), "Upload");
                         }));
                     }
-                    bool? uc = userChoice;
 					// ShowYNWarning only returns true or false, so this branch is the "Yes"
 					// answer, which keeps result true.
-					if (uc != false)
+					if (userChoice != false)
                     {
                         break;
                     }
@@ -707,8 +704,7 @@ namespace ConnectCsharpToMysql
         /// </summary>
         public void UpdateFtpView(List<FileStruct> ftpFiles)
         {
-            var list = _mainWindowWpf.UpdateFtpView();
-            ftpFiles.AddRange(list);
+            ftpFiles.AddRange(_mainWindowWpf.UpdateFtpView());
         }
 
         public void UpdateLocalDatabaseView()

@@ -74,8 +74,7 @@ namespace ConnectCsharpToMysql
                     Sqlite.IsLoggedIn = false;
                     List<string> files = new List<string>(1);
                     files.Add(FullLocalDbName);
-                    var error = Upload(files) ? "Local database backup finished" : "Local database backup failed";
-                    _logger.AddLogMessage(error);
+                    _logger.AddLogMessage(Upload(files) ? "Local database backup finished" : "Local database backup failed");
 
                 }
                 finally
@@ -205,12 +204,12 @@ namespace ConnectCsharpToMysql
 
         public bool DeleteFtpFiles(List<string> files)
         {
-            bool error = true;
+            bool isDeleted = true;
             foreach (string file in files)
             {
-                error &= FtpConnection.Delete(file, _view.UpdateUploadProgress, _view.HideProgressControls);
+                isDeleted &= FtpConnection.Delete(file, _view.UpdateUploadProgress, _view.HideProgressControls);
             }
-            return error;
+            return isDeleted;
         }
 
         public bool CheckDownloadFile(string file, string destinationPath)
@@ -220,8 +219,8 @@ namespace ConnectCsharpToMysql
             if (File.Exists(file))
             {
 
-                bool? existingFileRemainDecision = _view.ShowYNWarning(string.Format("Do you want to Overwrite the file: {0}", file));
-                if (existingFileRemainDecision != null && !existingFileRemainDecision.Value)
+                bool? overwriteDecision = _view.ShowYNWarning(string.Format("Do you want to Overwrite the file: {0}", file));
+                if (overwriteDecision != null && !overwriteDecision.Value)
                 {
                     result = false;
                 }
@@ -343,12 +342,12 @@ namespace ConnectCsharpToMysql
 
         private void CopyLocalDBToCurrentUserDocuments()
         {
-            string destPath = Path.Combine(System.Windows.Forms.Application.StartupPath, BlankDBName);
+            string blankDbPath = Path.Combine(System.Windows.Forms.Application.StartupPath, BlankDBName);
             try
             {
                
-                if (File.Exists(destPath))
-                    File.Copy(destPath, FullLocalDbName, true);
+                if (File.Exists(blankDbPath))
+                    File.Copy(blankDbPath, FullLocalDbName, true);
             }
             catch (Exception ex)
             {
@@ -365,8 +364,8 @@ namespace ConnectCsharpToMysql
                 foreach (FileStruct file in ftpFiles)
                     if (file.Name == LocalDatabaseName)
                     {
-                        bool? downLoadDefautDbForced = _view.ShowYNWarning("Your FTP folder contains backup of the local database.\r\nChoose Yes - download database from FTP server,\r\nNo - start with blank database", "Local Database found on FTP");
-                        if (downLoadDefautDbForced !=null && downLoadDefautDbForced.Value)
+                        bool? downloadFromFtp = _view.ShowYNWarning("Your FTP folder contains backup of the local database.\r\nChoose Yes - download database from FTP server,\r\nNo - start with blank database", "Local Database found on FTP");
+                        if (downloadFromFtp !=null && downloadFromFtp.Value)
                             result = DownloadFile(file.Name, FullLocalDbName);
                         break;
                     }
@@ -497,8 +496,7 @@ namespace ConnectCsharpToMysql
 
         public string PreprocessPassword(string password)
         {
-            password = password.Replace(" ", String.Empty);
-            return password;
+            return password.Replace(" ", String.Empty);
         }
 
         private void CreateTimer()
@@ -576,7 +574,7 @@ namespace ConnectCsharpToMysql
         private void PrepareFtpInBackground(List<FileStruct> ftpFiles)
         {
             _ftpThread = new Thread(PrepareFtp);
-            _ftpThread.Start((object)ftpFiles);
+            _ftpThread.Start(ftpFiles);
         }
 
         private void PrepareFtp(object data)
@@ -585,11 +583,11 @@ namespace ConnectCsharpToMysql
             lock (ftpFiles)
             {
                
-                var ad = MySqlConnect.GetServerAddress("ftp");
+                var ftpAddress = MySqlConnect.GetServerAddress("ftp");
 
 
 
-                this.FtpConnection = new FTPConnect(ad, this._user.UserName, this._user.Password, _logger.AddLogMessage);
+                this.FtpConnection = new FTPConnect(ftpAddress, this._user.UserName, this._user.Password, _logger.AddLogMessage);
 
                 _view.ShowFtpAvailableSpace();
 
@@ -655,9 +653,9 @@ namespace ConnectCsharpToMysql
             directory = AskForNewPath(directory);
             if (directory == null) return;
             fileName = Path.Combine(directory, Path.GetFileName(fileName));
-            string background;
-            DecryptKeys(keyData, out background);
-            UpdateDataBasesAfterInsert(keyData, fileName, background);
+            string key;
+            DecryptKeys(keyData, out key);
+            UpdateDataBasesAfterInsert(keyData, fileName, key);
             CopyFileIntoLocalStorage(keyData, fileName);
               this._dbConnect.SetKeySharingComplete(keyData.SharedRecordId,User.CustomerId,User.Password);
         }

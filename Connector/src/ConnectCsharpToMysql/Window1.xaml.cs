@@ -9,12 +9,11 @@ namespace ConnectCsharpToMysql
             // code.
             if (args.Length >= 2 && args[0] == "/u")
             {
-                string pattern = "*.oned";
                 string dataFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "ObriDor");
                 // With no data folder, deletion is skipped but removal still proceeds.
                 if (System.IO.Directory.Exists(dataFolder))
                 {
-                    string[] files = System.IO.Directory.GetFiles(dataFolder, pattern);
+                    string[] files = System.IO.Directory.GetFiles(dataFolder, "*.oned");
                     foreach (string file in files)
                     {
                         // A file that cannot be deleted is skipped, so removal of the product
