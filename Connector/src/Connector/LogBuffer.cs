@@ -16,20 +16,20 @@ namespace Connector
         private const int WaitPeriod = 2000;
         private readonly StringBuilder _logBuffer = new StringBuilder(CharLimit, CharLimit);
 
-        private readonly SQLiteConnect _ssce;
+        private readonly SQLiteConnect _sqlite;
         private readonly ITimeGetter _timeGetter;
         private int _counter;
         private BackgroundWorker _worker;
         private DateTime _lastWriteOperation;
 
-        public LogBuffer(SQLiteConnect ssce, ITimeGetter timeGetter)
+        public LogBuffer(SQLiteConnect sqlite, ITimeGetter timeGetter)
         {
-            if (ssce == null)
+            if (sqlite == null)
             {
-                throw new ArgumentNullException("ssce");
+                throw new ArgumentNullException("sqlite");
             }
             InitializeWorker();
-            _ssce = ssce;
+            _sqlite = sqlite;
             _timeGetter = timeGetter;
         }
 
@@ -99,7 +99,7 @@ namespace Connector
             {
                 if (_logBuffer.Length > 0)
                 {
-                    _ssce.InsertLogMessage(_logBuffer.ToString(), _timeGetter.CurrentTime);
+                    _sqlite.InsertLogMessage(_logBuffer.ToString(), _timeGetter.CurrentTime);
                     _logBuffer.Length = 0;
                     _counter = 0;
                 }

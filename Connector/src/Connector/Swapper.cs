@@ -108,18 +108,18 @@ namespace Connector
             return newPinCode.ToString();
         }
 
-        private static bool IsCharOnly(string pin)
+        private static bool IsDigitsOnly(string pin)
         {
-            bool isCharOnly = true;
+            bool isDigitsOnly = true;
             for (int i = 0, pinLength = pin.Length; i < pinLength; i++)
             {
                 if (!Char.IsDigit(pin[i]))
                 {
-                    isCharOnly = false;
+                    isDigitsOnly = false;
                     break;
                 }
             }
-            return isCharOnly;
+            return isDigitsOnly;
         }
 
         private static void InitializeLoop(bool reverse, int length, out int start, out int increment, out int end)
@@ -181,8 +181,7 @@ namespace Connector
 
         private static string CombineResult(char[] array)
         {
-            var result = new string(array, 1, array.Length - 1);
-            return result;
+            return new string(array, 1, array.Length - 1);
         }
     }
 }

@@ -183,9 +183,9 @@ namespace Connector.CustomControls
         /// </summary>
         private void _flashingTextStoryBoard_Completed(object sender, EventArgs e)
         {
-            var howMany = textFlashing.Tag as ConnectCsharpToMysql.MessageData;
-            if (howMany != null)
-                Controller.MarkMessageRead(howMany);
+            var message = textFlashing.Tag as ConnectCsharpToMysql.MessageData;
+            if (message != null)
+                Controller.MarkMessageRead(message);
         }
 
         public MainWindowControl()
@@ -608,8 +608,7 @@ namespace Connector.CustomControls
                     // The output name drops only the last extension, e.g. "report.zip.onef"
                     // becomes "report.zip", which is then unzipped. A name without a dot makes
                     // Substring throw.
-                    var y = fileName.LastIndexOf('.');
-                    unCompressedFile = fileName.Substring(0, y);
+                    unCompressedFile = fileName.Substring(0, fileName.LastIndexOf('.'));
                     Application.DoEvents();
                     Logger.AddLogMessage(string.Format("Decrypting {0}", fileName));
                     AESEncryption.DecryptFile(fileName, unCompressedFile, decryptKey);
@@ -617,7 +616,7 @@ namespace Connector.CustomControls
                     // The key is removed remotely and from the local database before unzipping,
                     // then the intermediate archive and the encrypted file are deleted, so a file
                     // decrypts this way once.
-                    var keyId = Convert.ToInt32(sLiteConnect.GetKeyIdForFile(User.CustomerId.ToString(), fileName));
+                    var keyId = sLiteConnect.GetKeyIdForFile(User.CustomerId.ToString(), fileName);
                     dbConnect.RemoveKey(User.CustomerId, User.Password, keyId);
                     DeleteLocalEntries(fileName);
                     UpdateLocalDatabaseView();
@@ -976,10 +975,9 @@ namespace Connector.CustomControls
                 var data = Encoding.UTF8.GetBytes(key);
                 foreach (var user in users)
                 {
-                    var publicKey = user.PublicKey; var crc = LocalDbEntry.Crc;
                     // One provider is reused; FromXmlString swaps in each recipient's public key
                     // before encrypting.
-                    rsa.FromXmlString(publicKey);
+                    rsa.FromXmlString(user.PublicKey);
 
                     // Encrypting an 86-bytes array requires a key length of at least 1024 bits
                     // http://stackoverflow.com/questions/829512/cryptographicexception-bad-length
@@ -989,7 +987,7 @@ namespace Connector.CustomControls
                     // that only their private key can open.
                     var base64String = Convert.ToBase64String(encryptedData);
                     dbConnect.CreateSharedKeyFull(
-                        User.CustomerId, base64String, LocalDbEntry.Key, LocalDbEntry.Path, crc, user.Id,
+                        User.CustomerId, base64String, LocalDbEntry.Key, LocalDbEntry.Path, LocalDbEntry.Crc, user.Id,
                         nameGetter(item), selectedOption, selectedDate
                         , User.Password
                         );
