@@ -25,13 +25,13 @@ namespace WpfMessageBoxes
             set { password.Password = value; }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void buttonOk_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = true;
             Close();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void buttonCancel_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
             Close();
