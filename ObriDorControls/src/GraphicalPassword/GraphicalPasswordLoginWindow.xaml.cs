@@ -167,8 +167,7 @@ namespace GraphicalPassword
         // cellX and ceY are from 0-CellCount
         private void AddNewCell(double cellWidth, double cellHeight, int cellX, int cellY)
         {
-            Point point = new Point(cellX, cellY);
-            _currentCell = point;
+            _currentCell = new Point(cellX, cellY);
 
             // If the number of cells in the Password are less than max
             // If the cell I clicked in isn't part of the stored cells, add it
